@@ -1,0 +1,18 @@
+using System.Web.Http.SelfHost;
+using System.Net.Http.Formatting;
+using Newtonsoft.Json;
+
+namespace Starter.Sync.App_Start
+{
+    internal static class WebApiConfig
+    {
+        internal static void Config(HttpSelfHostConfiguration config)
+        {
+            config.Formatters.Remove(config.Formatters.XmlFormatter);
+            config.Formatters.JsonFormatter.SerializerSettings.DateTimeZoneHandling = DateTimeZoneHandling.Local;
+            config.Formatters.JsonFormatter.SerializerSettings.DateFormatHandling = DateFormatHandling.IsoDateFormat;
+            config.Formatters.JsonFormatter.SerializerSettings.DateParseHandling = DateParseHandling.DateTimeOffset;
+            config.MaxReceivedMessageSize = int.MaxValue;
+        }
+    }
+}
