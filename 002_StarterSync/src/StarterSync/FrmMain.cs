@@ -111,7 +111,7 @@ namespace Starter.Sync
                     s_activeLink = null;
                     Thread.Sleep(1300);
                     SetIconDeactive();
-                    InternalCO.InsertOrUpdate(InternalCO.EInternal.ACTIVE_REMOTE_LINK, "0");
+                    InternalCO.InsertOrUpdate(InternalCO.EInternal.StatusLink, "0");
                     LogHelper.Write("Processos finalizados e link marcado como inativo.\n");
                 }
                 catch (Exception ex)
@@ -226,7 +226,7 @@ namespace Starter.Sync
             {
                 try
                 {
-                    var value = InternalCO.GetValue(InternalCO.EInternal.ACTIVE_REMOTE_LINK);
+                    var value = InternalCO.GetValue(InternalCO.EInternal.StatusLink);
 
                     if (SyncCO.TestConnection())
                     {
@@ -235,7 +235,7 @@ namespace Starter.Sync
                             LogHelper.Write("Marcando link como ativo...");
                             SetIconActive();
                             s_activeLink = true;
-                            InternalCO.InsertOrUpdate(InternalCO.EInternal.ACTIVE_REMOTE_LINK, "1");
+                            InternalCO.InsertOrUpdate(InternalCO.EInternal.StatusLink, "1");
                         }
                     }
                     else if (string.IsNullOrEmpty(value) || int.Parse(value) == 1 || !s_activeLink.HasValue || s_activeLink.GetValueOrDefault())
@@ -243,7 +243,7 @@ namespace Starter.Sync
                         LogHelper.Write("Marcando link como inativo... Sem conexão com o servidor");
                         SetIconDeactive();
                         s_activeLink = false;
-                        InternalCO.InsertOrUpdate(InternalCO.EInternal.ACTIVE_REMOTE_LINK, "0");
+                        InternalCO.InsertOrUpdate(InternalCO.EInternal.StatusLink, "0");
                     }
                 }
                 catch (Exception ex)
@@ -268,7 +268,7 @@ namespace Starter.Sync
                 {
                     try
                     {
-                        var value = InternalCO.GetValue(InternalCO.EInternal.LAST_SYNC_PRODUCT_DATE);
+                        var value = InternalCO.GetValue(InternalCO.EInternal.LastProductSync);
 
                         if (!string.IsNullOrEmpty(value))
                         {
@@ -278,7 +278,7 @@ namespace Starter.Sync
                             ProductCO.Sync(lastSync);
                             CodeCO.Sync(lastSync);
 
-                            InternalCO.InsertOrUpdate(InternalCO.EInternal.LAST_SYNC_PRODUCT_DATE, serverDate.ToString());
+                            InternalCO.InsertOrUpdate(InternalCO.EInternal.LastProductSync, serverDate.ToString());
                         }
                     }
                     catch (Exception ex)
@@ -304,7 +304,7 @@ namespace Starter.Sync
                 {
                     try
                     {
-                        var value = InternalCO.GetValue(InternalCO.EInternal.LAST_SYNC_CUSTOMER_DATE);
+                        var value = InternalCO.GetValue(InternalCO.EInternal.LastCustomerSync);
 
                         if (!string.IsNullOrEmpty(value))
                         {
@@ -313,7 +313,7 @@ namespace Starter.Sync
 
                             CustomerCO.Sync(lastSync);
 
-                            InternalCO.InsertOrUpdate(InternalCO.EInternal.LAST_SYNC_CUSTOMER_DATE, serverDate.ToString());
+                            InternalCO.InsertOrUpdate(InternalCO.EInternal.LastCustomerSync, serverDate.ToString());
                         }
                     }
                     catch (Exception ex)

@@ -123,9 +123,9 @@ namespace Starter.Sales.General
             CodeCO.Sync(begin);
 
             progress.Report("Atualizando dados internos...");
-            InternalCO.InsertOrUpdate(InternalCO.EInternal.SyncDateCustomers, date.ToString());
-            InternalCO.InsertOrUpdate(InternalCO.EInternal.SyncDateProducts, date.ToString());
-            InternalCO.InsertOrUpdate(InternalCO.EInternal.SyncDateCodes, date.ToString());
+            InternalCO.InsertOrUpdate(InternalCO.EInternal.LastCustomerSync, date.ToString());
+            InternalCO.InsertOrUpdate(InternalCO.EInternal.LastProductSync, date.ToString());
+            InternalCO.InsertOrUpdate(InternalCO.EInternal.LastCodeSync, date.ToString());
 
             // Atualiza os índices/estatísticas
             progress.Report("Otimizando banco de dados...");

@@ -214,7 +214,7 @@ namespace Starter.Sales.Operations
                     return;
                 }
 
-                var systemKey = InternalCO.GetValue(InternalCO.EInternal.ProductKey);
+                var systemKey = InternalCO.GetValue(InternalCO.EInternal.License);
                 this.NeedRestart = AppLicense.Validate(systemKey, out _) == false;
             }
             catch (Exception ex)

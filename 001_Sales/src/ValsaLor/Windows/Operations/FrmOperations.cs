@@ -50,7 +50,7 @@ namespace Starter.Sales.Operations
 
         private void FrmOperations_Load(object sender, EventArgs e)
         {
-            btnExport.Visible = ConfigurationCO.GetManagerInfo().Name == SyncCO.ESystem.Api;
+            btnExport.Visible = ConfigurationCO.GetManagerInfo().Name == SyncCO.ESystem.Uniplus;
 
             cbxUser.ValueMember = "Id";
             cbxUser.DisplayMember = "Name";

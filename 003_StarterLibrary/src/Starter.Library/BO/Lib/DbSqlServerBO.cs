@@ -95,7 +95,7 @@ namespace Starter.Library.BO.Lib
         /// Adiciona um parâmetro de um comando SQL a ser executado.
         /// </summary>
         /// <param name="parameterName">Nome do parâmetro.</param><param name="parameterValue">Valor do parâmetro.</param><param name="parameterType">Tipo do parâmetro.</param>
-        public void AddParam(string parameterName, object parameterValue, DbType parameterType)
+        public void AddParam(string parameterName, object parameterValue, DbType parameterType = DbType.String)
         {
             for (int i = 0; i < _parameters.Count; i++)
             {
@@ -110,7 +110,7 @@ namespace Starter.Library.BO.Lib
         /// </summary>
         /// <param name="query">Comando SQL a ser executado.</param><param name="closeConnection">Define se a conexão deve ser fechada após a execução do comando.</param>
         /// <returns>Um DataTable com o resultado da execução.</returns>
-        public DataTable Select(string query, bool closeConnection)
+        public DataTable Select(string query, bool closeConnection = true)
         {
             try
             {
@@ -134,7 +134,7 @@ namespace Starter.Library.BO.Lib
         /// </summary>
         /// <param name="query">Comando SQL a ser executado.</param><param name="closeConnection">Define se a conexão deve ser fechada após a execução do comando.</param>
         /// <returns>Valor escalar do resultado do comando.</returns>
-        public object ExecuteScalar(string query, bool closeConnection) { return ExecuteScalar(query, closeConnection, true); }
+        public object ExecuteScalar(string query, bool closeConnection = true) { return ExecuteScalar(query, closeConnection, true); }
 
         /// <summary>
         /// Executa uma query de INSERT ou UPDATE (também pode utilizar outros comandos de ação).
@@ -167,7 +167,7 @@ namespace Starter.Library.BO.Lib
         /// </summary>
         /// <param name="query">Comando SQL a ser executado.</param><param name="closeConnection">Define se a conexão deve ser fechada após a execução do comando.</param>
         /// <returns>Número de linhas afetadas.</returns>
-        public int ExecuteNonQuery(string query, bool closeConnection) { return ExecuteNonQuery(query, closeConnection, true); }
+        public int ExecuteNonQuery(string query, bool closeConnection = true) { return ExecuteNonQuery(query, closeConnection, true); }
 
         /// <summary>
         /// Executa uma query de INSERT ou UPDATE (também pode utilizar outros comandos de ação).

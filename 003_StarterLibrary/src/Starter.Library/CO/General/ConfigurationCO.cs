@@ -22,14 +22,14 @@ namespace Starter.Library.CO.General
         public static string ReadLocal(string group, string key)
         {
             // Informa o caminho do arquivo de configuração que deve ser manipulado
-            string fileName = string.Format(@"{0}\{1}", AppDomain.CurrentDomain.BaseDirectory, FileName);
+            string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileName);
             return IniFile.ReadKey(fileName, group, key);
         }
 
         public static void WriteLocal(string group, string key, string value)
         {
             // Informa o caminho do arquivo de configuração que deve ser manipulado
-            string fileName = string.Format(@"{0}\{1}", AppDomain.CurrentDomain.BaseDirectory, FileName);
+            string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileName);
             IniFile.WriteKey(fileName, group, key, value);
         }
 
@@ -44,7 +44,7 @@ namespace Starter.Library.CO.General
         {
             try
             {
-                string fileName = string.Format("{0}\\{1}", AppDomain.CurrentDomain.BaseDirectory, FileName);
+                string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileName);
                 return File.Exists(fileName);
             }
             catch
@@ -366,7 +366,7 @@ namespace Starter.Library.CO.General
                 Port = ReadLocal("Mail", "MailPort"),
                 UseSsl = ReadLocal("Mail", "MailSsl") == NumberOne,
                 User = ReadLocal("Mail", "MailUser"),
-                Password = string.IsNullOrEmpty(password) ? string.Empty : EncryptHelper.AESDecrypt(password, string.Empty)
+                Password = string.IsNullOrEmpty(password) ? string.Empty : EncryptHelper.AESDecrypt(password, "<MAIL_ENCRYPTION_KEY>")
             };
         }
 

@@ -22,6 +22,7 @@ namespace Starter.Library.CO.General
             LastLocalSync = 7,
             LastProductSync = 8,
             LastCustomerSync = 9,
+            LastCodeSync = 10,
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace Starter.Library.CO.Lib
             }
 
             string filename = string.Format("Produtos_{0}.csv", DateTime.Now.ToString("yyyyMMddHHmmss"));
-            using (StreamWriter output = new StreamWriter(location + @"\" + filename, false, Encoding.UTF8))
+            using (StreamWriter output = new StreamWriter(Path.Combine(location, filename), false, Encoding.UTF8))
             {
                 output.Write(sb);
             }

@@ -62,7 +62,7 @@ namespace Starter.Library.CO.Synchronize
 			sb.Append(value.ToString("0.00", culture) + ";;A;");
 
 			//Criar arquivo
-			using (StreamWriter outfile = new StreamWriter(location + "\\RC-" + pdv + ".txt"))
+			using (StreamWriter outfile = new StreamWriter(Path.Combine(location, "RC-" + pdv + ".txt")))
 			{
 				outfile.Write(sb);
 			}
@@ -106,7 +106,7 @@ namespace Starter.Library.CO.Synchronize
 			DeleteOldFiles(location);
 
 			//Criar arquivo
-			using (StreamWriter outfile = new StreamWriter(location + "\\DV-" + pdv + ".txt"))
+			using (StreamWriter outfile = new StreamWriter(Path.Combine(location, "DV-" + pdv + ".txt")))
 			{
 				outfile.Write(sb);
 			}

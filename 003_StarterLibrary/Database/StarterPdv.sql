@@ -1,0 +1,83 @@
+-- StarterPdv: banco de dados local do PDV (SQL Server)
+CREATE TABLE [Company] (
+    Id INT NOT NULL PRIMARY KEY,
+    Name NVARCHAR(80) NOT NULL,
+    Document NVARCHAR(14) NULL,
+    Email NVARCHAR(100) NULL,
+    Phone NVARCHAR(11) NULL,
+    PostalCode NVARCHAR(8) NULL,
+    Street NVARCHAR(80) NULL,
+    Number NVARCHAR(7) NULL,
+    Complement NVARCHAR(80) NULL,
+    District NVARCHAR(80) NULL,
+    City NVARCHAR(80) NULL,
+    [State] NVARCHAR(3) NULL
+);
+CREATE TABLE [Internal] (
+    [Key] SMALLINT NOT NULL PRIMARY KEY,
+    [Value] NVARCHAR(1000) NULL
+);
+CREATE TABLE [User] (
+    Id INT NOT NULL PRIMARY KEY,
+    Active BIT NOT NULL,
+    [Login] NVARCHAR(10) NOT NULL,
+    Name NVARCHAR(60) NOT NULL,
+    Discount DECIMAL(18,2) NOT NULL DEFAULT 0,
+    [Password] NVARCHAR(255) NULL,
+    CancelOperation BIT NOT NULL DEFAULT 0,
+    CancelItem BIT NOT NULL DEFAULT 0,
+    IsManager BIT NOT NULL DEFAULT 0
+);
+CREATE TABLE [Seller] (
+    Id INT NOT NULL PRIMARY KEY,
+    Active BIT NOT NULL,
+    Code NVARCHAR(14) NULL,
+    Name NVARCHAR(80) NOT NULL
+);
+CREATE TABLE [Customer] (
+    Id INT NOT NULL PRIMARY KEY,
+    Code NVARCHAR(14) NULL,
+    Active BIT NOT NULL,
+    Name NVARCHAR(80) NOT NULL,
+    Document NVARCHAR(14) NULL
+);
+CREATE TABLE [Product] (
+    Id INT NOT NULL PRIMARY KEY,
+    Active BIT NOT NULL,
+    Code NVARCHAR(20) NOT NULL,
+    Name NVARCHAR(80) NOT NULL,
+    Price DECIMAL(18,2) NOT NULL,
+    Unit NVARCHAR(3) NULL,
+    DecimalPlaces SMALLINT NOT NULL DEFAULT 0
+);
+CREATE TABLE [Barcode] (
+    Code NVARCHAR(20) NOT NULL PRIMARY KEY,
+    ProductId INT NOT NULL
+);
+CREATE TABLE [Operation] (
+    Id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserId INT NOT NULL,
+    CustomerId INT NULL,
+    SellerId INT NULL,
+    [Type] TINYINT NOT NULL,
+    Canceled BIT NOT NULL,
+    Discount DECIMAL(18,2) NOT NULL,
+    CreatedDate DATETIME NOT NULL
+);
+CREATE TABLE [OperationDetail] (
+    Id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    OperationId INT NOT NULL,
+    ProductId INT NOT NULL,
+    Canceled BIT NOT NULL,
+    Quantity DECIMAL(18,3) NOT NULL,
+    Price DECIMAL(18,2) NOT NULL,
+    Discount DECIMAL(18,2) NOT NULL,
+    Total DECIMAL(18,2) NOT NULL
+);
+CREATE TABLE [OperationPayment] (
+    Id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    OperationId INT NOT NULL,
+    [Type] SMALLINT NOT NULL,
+    [Value] DECIMAL(18,2) NOT NULL,
+    ChangeValue DECIMAL(18,2) NOT NULL
+);

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+
+namespace Starter.Shared.Internal
+{
+    /// <summary>
+    /// Informações do sistema operacional e da máquina do terminal
+    /// </summary>
+    public static class OsConfiguration
+    {
+        public static string ProcessorName()
+        {
+            var name = Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER");
+            if (string.IsNullOrEmpty(name) && File.Exists("/proc/cpuinfo"))
+                name = File.ReadAllLines("/proc/cpuinfo").Where(l => l.StartsWith("model name")).Select(l => l.Substring(l.IndexOf(':') + 1).Trim()).FirstOrDefault();
+            return name ?? string.Empty;
+        }
+
+        public static string LocalMachineName() => Environment.MachineName;
+
+        public static string SOVersion() => Environment.OSVersion.VersionString;
+
+        public static string PhysicalMemory()
+        {
+            return new Microsoft.VisualBasic.Devices.ComputerInfo().TotalPhysicalMemory.ToString();
+        }
+
+        /// <summary>
+        /// Endereço MAC da primeira interface de rede (somente as ativas, com ou sem separador)
+        /// </summary>
+        public static string MacAddress(bool onlyActive, bool withSeparator)
+        {
+            var nic = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                .FirstOrDefault(n => !onlyActive || n.OperationalStatus == OperationalStatus.Up);
+            if (nic == null) return string.Empty;
+            var bytes = nic.GetPhysicalAddress().GetAddressBytes();
+            return string.Join(withSeparator ? ":" : string.Empty, bytes.Select(b => b.ToString("X2")));
+        }
+    }
+}
