@@ -349,10 +349,13 @@ namespace SqlServerStub
         /// <summary>
         /// The declared type of a table column, or for a computed column the type of its values
         /// </summary>
-        private static string DeclaredType(System.Data.DataTable schema, int ordinal, List<object[]> rows)
+        private string DeclaredType(System.Data.DataTable schema, int ordinal, List<object[]> rows)
         {
-            var declared = schema.Rows[ordinal]["DataTypeName"] as string;
-            if (!string.IsNullOrEmpty(declared) && schema.Rows[ordinal]["BaseColumnName"] is string baseName && baseName.Length > 0) return declared.ToUpperInvariant();
+            if (schema.Rows[ordinal]["BaseColumnName"] is string column && column.Length > 0 && schema.Rows[ordinal]["BaseTableName"] is string table)
+            {
+                var declared = TableColumns(table).FirstOrDefault(c => string.Equals(c.Name, column, StringComparison.OrdinalIgnoreCase));
+                if (declared != null) return declared.Type;
+            }
             var values = rows.Select(r => r[ordinal]).Where(v => v != null && v != DBNull.Value).ToList();
             if (values.Any(v => v is double)) return "FLOAT";
             if (values.Any(v => v is string)) return "NVARCHAR";
