@@ -13,6 +13,7 @@ namespace Starter.Sync.App_Start
             config.Formatters.JsonFormatter.SerializerSettings.DateFormatHandling = DateFormatHandling.IsoDateFormat;
             config.Formatters.JsonFormatter.SerializerSettings.DateParseHandling = DateParseHandling.DateTimeOffset;
             config.MaxReceivedMessageSize = int.MaxValue;
+            config.MaxConcurrentRequests = 4; // Mono: each pending receive holds a pool thread; the default (100 per core) starves the pool and the API stops answering
         }
     }
 }
