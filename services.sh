@@ -20,3 +20,14 @@ psql_admin() { su postgres -c "psql -qtAc \"$1\""; }
 [[ $(psql_admin "SELECT 1 FROM pg_roles WHERE rolname='starter'") == 1 ]] || psql_admin "CREATE ROLE starter LOGIN SUPERUSER PASSWORD 'starter'"
 [[ $(psql_admin "SELECT 1 FROM pg_database WHERE datname='unico'") == 1 ]] || su postgres -c "createdb -O starter unico"
 echo "services: SQL Server stand-in on 127.0.0.1:1433, PostgreSQL $pg on 127.0.0.1:5432"
+
+if ! port_open 2525; then
+  mkdir -p out/maildir
+  nohup python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$PWD/out/maildir" > out/smtp.log 2>&1 &
+  for _ in $(seq 20); do port_open 2525 && break; sleep 0.5; done
+fi
+
+lpstat -r >/dev/null 2>&1 || { cupsd; sleep 2; }
+lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -v cups-pdf:/ -E -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null
+mkdir -p out/Export
+echo "services: SMTP on 127.0.0.1:2525 (maildir out/maildir), printer PDF (files in ~/PDF)"

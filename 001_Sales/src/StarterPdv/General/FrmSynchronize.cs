@@ -207,6 +207,7 @@ namespace Starter.Sales.General
                     request.Method = "POST";
                     request.Timeout = 3000;
                     request.ContentLength = 0;
+                    request.ContentType = "application/json"; // o self-host do Mono não responde a um POST sem Content-Type
 
                     // Trata a resposta da aplicação StarterSync
                     using (var response = request.GetResponse())
