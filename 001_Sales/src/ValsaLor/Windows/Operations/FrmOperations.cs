@@ -100,10 +100,7 @@ namespace Starter.Sales.Operations
         {
             if (dgvList.Rows[e.RowIndex].Selected)
             {
-                using (Font cellFont = new Font(e.CellStyle.Font, FontStyle.Bold))
-                {
-                    e.CellStyle.Font = cellFont;
-                }
+                e.CellStyle.Font = new Font(e.CellStyle.Font, FontStyle.Bold);
             }
         }
 
