@@ -22,8 +22,8 @@ psql_admin() { su postgres -c "psql -qtAc \"$1\""; }
 echo "services: SQL Server stand-in on 127.0.0.1:1433, PostgreSQL $pg on 127.0.0.1:5432"
 
 if ! port_open 2525; then
-  mkdir -p out/maildir
-  nohup python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$PWD/out/maildir" > out/smtp.log 2>&1 &
+  mkdir -p out/maildir/cur out/maildir/new out/maildir/tmp
+  nohup /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$PWD/out/maildir" > out/smtp.log 2>&1 &
   for _ in $(seq 20); do port_open 2525 && break; sleep 0.5; done
 fi
 
