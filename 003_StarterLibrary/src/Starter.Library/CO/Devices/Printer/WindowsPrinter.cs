@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Starter.Library.CO.Devices.Printer
@@ -38,6 +39,8 @@ namespace Starter.Library.CO.Devices.Printer
                 doc.PrintPage += CreateDocument;
                 if (!string.IsNullOrEmpty(_printerName) && !string.IsNullOrWhiteSpace(_printerName))
                 {
+                    // Mono falha (NullReferenceException) ao selecionar uma impressora que o CUPS não conhece
+                    if (!PrinterSettings.InstalledPrinters.Cast<string>().Contains(_printerName)) { throw new System.Exception("Impressora não identificada."); }
                     doc.PrinterSettings.PrinterName = _printerName;
                     if (!doc.PrinterSettings.IsValid) { throw new System.Exception("Impressora não identificada."); }
                     doc.Print();
