@@ -78,6 +78,25 @@ namespace Starter.Tests
         }
 
         [Fact]
+        public void FullSyncBringsEveryRegisterFromUniplus()
+        {
+            using (var form = new Starter.Sales.General.FrmSynchronize(false))
+                typeof(Starter.Sales.General.FrmSynchronize).GetMethod("SyncWork", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new Progress<string>() });
+
+            var company = CompanyCO.GetSingle().Rows[0];
+            Assert.Equal("44555666000177", company["Document"]);
+            Assert.Equal("11987654321", company["Phone"]);
+            Assert.Equal("04567000", company["PostalCode"]);
+            Assert.True(Convert.ToBoolean(UserCO.GetSingle(40).Rows[0]["IsManager"]));
+            Assert.Equal("Vendedor Uniplus", SellerCO.GetEnabled().Rows[0]["Name"]);
+            Assert.Equal(14.50m, Convert.ToDecimal(ProductCO.Find("P700", "", true).Rows[0]["Price"]));
+            Assert.Equal(4.50m, Convert.ToDecimal(ProductCO.Find("P701", "", true).Rows[0]["Price"]));
+            Assert.Equal("Café 500g", CodeCO.GetSingleWithProduct("P700").Rows[0]["Name"]);
+            Assert.Equal("Café 500g", CodeCO.GetSingleWithProduct("7897000700001").Rows[0]["Name"]);
+            Assert.Equal(DateTime.Today, Convert.ToDateTime(InternalCO.GetValue(InternalCO.EInternal.LastCustomerSync)).Date);
+        }
+
+        [Fact]
         public void ClearDeletesOperationsOlderThanTheConfiguredPeriod()
         {
             SaleTests.RecordSale();
