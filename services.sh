@@ -27,7 +27,7 @@ if ! port_open 2525; then
   for _ in $(seq 20); do port_open 2525 && break; sleep 0.5; done
 fi
 
-lpstat -r >/dev/null 2>&1 || { cupsd; sleep 2; }
+lpstat -r 2>/dev/null | grep -q "is running" || { cupsd; sleep 2; }
 lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -v cups-pdf:/ -E -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null
 mkdir -p out/Export
 echo "services: SMTP on 127.0.0.1:2525 (maildir out/maildir), printer PDF (files in ~/PDF)"
