@@ -22,9 +22,13 @@ namespace Starter.Shared.Internal
 
         public static string SOVersion() => Environment.OSVersion.VersionString;
 
+        /// <summary>
+        /// Memória física total (MemTotal de /proc/meminfo, onde o Mono roda)
+        /// </summary>
         public static string PhysicalMemory()
         {
-            return new Microsoft.VisualBasic.Devices.ComputerInfo().TotalPhysicalMemory.ToString();
+            if (!File.Exists("/proc/meminfo")) return string.Empty;
+            return File.ReadAllLines("/proc/meminfo").Where(l => l.StartsWith("MemTotal:")).Select(l => l.Substring(9).Trim()).FirstOrDefault() ?? string.Empty;
         }
 
         /// <summary>
