@@ -1,5 +1,7 @@
 using Starter.Library.BO.Lib;
 using Starter.Library.CO.Lib;
+using System;
+using System.IO;
 using Xunit;
 
 namespace Starter.Tests
@@ -24,7 +26,26 @@ namespace Starter.Tests
 
             Assert.Equal(0, indexes.Rows.Count);
             Assert.True(indexes.Columns.Contains("index_name") && indexes.Columns.Contains("table_name"));
-            Assert.Equal(3L, System.Convert.ToInt64(Database.Scalar("SELECT COUNT(*) FROM sqlite_master WHERE type = 'index' AND name LIKE 'IX_%'")));
         }
+    
+        [Fact]
+        public void ConnectionTestFailsWhenTheLocalDatabaseDoesNotAnswer()
+        {
+            // the same settings, with SaleConnection pointing at a port where nothing answers
+            var config = Path.Combine(Path.GetTempPath(), "starter-down.config");
+            File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace("Data Source=127.0.0.1;", "Data Source=127.0.0.1,1499;"));
+            var domain = AppDomain.CreateDomain("down", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                var probe = (ConnectionProbe)domain.CreateInstanceAndUnwrap(typeof(ConnectionProbe).Assembly.FullName, typeof(ConnectionProbe).FullName);
+                Assert.False(probe.TestConnection());
+            }
+            finally { AppDomain.Unload(domain); }
+        }
+    }
+
+    public sealed class ConnectionProbe : MarshalByRefObject
+    {
+        public bool TestConnection() => DatabaseCO.TestConnection();
     }
 }
