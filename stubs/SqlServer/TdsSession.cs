@@ -42,7 +42,7 @@ namespace SqlServerStub
                     {
                         case 0x12: PreLogin(response); break;
                         case 0x10: Login(payload, response); break;
-                        case 0x01: Batch(Encoding.Unicode.GetString(payload, AllHeaders(payload), payload.Length - AllHeaders(payload)), response); break;
+                        case 0x01: var headers = AllHeaders(payload); Batch(Encoding.Unicode.GetString(payload, headers, payload.Length - headers), response); break;
                         case 0x03: Rpc(payload, response); break;
                         case 0x0E: TransactionRequest(payload, response); break;
                         case 0x07: BulkLoad(payload, response); break;
@@ -341,7 +341,8 @@ namespace SqlServerStub
                     rows.Add(row);
                 }
                 var result = new Column[reader.FieldCount];
-                for (var i = 0; i < result.Length; i++) result[i] = new Column(reader.GetName(i), DeclaredType(schema, i, rows));
+                var tables = new Dictionary<string, Column[]>(StringComparer.OrdinalIgnoreCase);
+                for (var i = 0; i < result.Length; i++) result[i] = new Column(reader.GetName(i), DeclaredType(schema, i, rows, tables));
                 response.Result(result, rows, doneToken);
             }
         }
@@ -349,11 +350,12 @@ namespace SqlServerStub
         /// <summary>
         /// The declared type of a table column, or for a computed column the type of its values
         /// </summary>
-        private string DeclaredType(System.Data.DataTable schema, int ordinal, List<object[]> rows)
+        private string DeclaredType(System.Data.DataTable schema, int ordinal, List<object[]> rows, Dictionary<string, Column[]> tables)
         {
             if (schema.Rows[ordinal]["BaseColumnName"] is string column && column.Length > 0 && schema.Rows[ordinal]["BaseTableName"] is string table)
             {
-                var declared = TableColumns(table).FirstOrDefault(c => string.Equals(c.Name, column, StringComparison.OrdinalIgnoreCase));
+                if (!tables.TryGetValue(table, out var columns)) tables[table] = columns = TableColumns(table);
+                var declared = columns.FirstOrDefault(c => string.Equals(c.Name, column, StringComparison.OrdinalIgnoreCase));
                 if (declared != null) return declared.Type;
             }
             var values = rows.Select(r => r[ordinal]).Where(v => v != null && v != DBNull.Value).ToList();

@@ -55,7 +55,7 @@ namespace Starter.Tests
                 INSERT INTO produto_sinonimo VALUES (500, '7890000005001', NULL, getdate()), (501, '2000501', NULL, '{old}'), (501, '2000501', NULL, '{old}');", "Lojamix");
         }
 
-        private static void SyncWork(bool daily)
+        internal static void SyncWork(bool daily)
         {
             using (var form = new FrmSynchronize(daily))
             {

@@ -80,8 +80,7 @@ namespace Starter.Tests
         [Fact]
         public void FullSyncBringsEveryRegisterFromUniplus()
         {
-            using (var form = new Starter.Sales.General.FrmSynchronize(false))
-                typeof(Starter.Sales.General.FrmSynchronize).GetMethod("SyncWork", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new Progress<string>() });
+            ModernizaTests.SyncWork(false);
 
             var company = CompanyCO.GetSingle().Rows[0];
             Assert.Equal("44555666000177", company["Document"]);
