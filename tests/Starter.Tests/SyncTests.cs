@@ -28,6 +28,7 @@ namespace Starter.Tests
             Uniplus.Create();
             LogManager.InitFolder();
             SetStatic("s_trayIcon", new NotifyIcon());
+            _ = new FrmMain().Handle; // the window whose thread sets the tray icon
         }
 
         /// <summary>

@@ -25,8 +25,10 @@ namespace Starter.Sync
         public FrmMain()
         {
             InitializeComponent();
+            s_form = this;
         }
         private HttpSelfHostServer _server = null;
+        private static FrmMain s_form;
         private static NotifyIcon s_trayIcon;
         private static bool s_run = false;
         private static bool? s_activeLink = null;
@@ -384,15 +386,22 @@ namespace Starter.Sync
         }
 
         //SETA ÍCONE DE ATIVO/INATIVO
+        // (na thread da janela, que desenha o ícone: no Mono, trocá-lo em outra thread derruba o StarterSync)
         private static void SetIconActive()
         {
-            s_trayIcon.Text = "StarterSync - Serviço de Sincronização Ativo";
-            s_trayIcon.Icon = new Icon(Properties.Resources.sync_active, 16, 16);
+            s_form.BeginInvoke(new Action(() =>
+            {
+                s_trayIcon.Text = "StarterSync - Serviço de Sincronização Ativo";
+                s_trayIcon.Icon = new Icon(Properties.Resources.sync_active, 16, 16);
+            }));
         }
         private static void SetIconDeactive()
         {
-            s_trayIcon.Text = "StarterSync - Serviço de Sincronização Inativo";
-            s_trayIcon.Icon = new Icon(Properties.Resources.sync_deactive, 16, 16);
+            s_form.BeginInvoke(new Action(() =>
+            {
+                s_trayIcon.Text = "StarterSync - Serviço de Sincronização Inativo";
+                s_trayIcon.Icon = new Icon(Properties.Resources.sync_deactive, 16, 16);
+            }));
         }
     }
 }
