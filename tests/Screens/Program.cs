@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace Starter.Tests.Screens
 {
     /// <summary>
-    /// Starts StarterPdv at its login (Program.Start), after the licence check that here always refuses
+    /// Starts StarterPdv at its sync when due and its login (Program.Start), after the licence check that here always refuses
     /// </summary>
     internal static class Program
     {
@@ -16,6 +16,7 @@ namespace Starter.Tests.Screens
             LogManager.InitFolder();
             EnvironmentCO.LoadTerminal();
             EnvironmentCO.LoadPrinter();
+            Starter.Sales.Program.Synchronize();
             Starter.Sales.Program.Start();
         }
     }

@@ -102,6 +102,17 @@ namespace Starter.Tests
         }
 
         [Fact]
+        public void StartRunsTheFullSyncOnANewInstallAndNoneWhenSyncedToday()
+        {
+            Starter.Sales.Program.Synchronize();
+            Assert.Equal("Picanha", ProductCO.Find("501", "", true).Rows[0]["Name"]);
+
+            Database.Execute("DELETE FROM [Product]");
+            Starter.Sales.Program.Synchronize();
+            Assert.Equal(0, ProductCO.Find("", "", false).Rows.Count);
+        }
+
+        [Fact]
         public void ConnectionTestFailsWhenTheServerDoesNotAnswer()
         {
             Assert.False(SyncCO.TestConnection("Moderniza", "127.0.0.1", 1499, "sa", "starter", "Lojamix"));
