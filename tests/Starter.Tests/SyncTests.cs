@@ -21,6 +21,8 @@ namespace Starter.Tests
         private static void SetStatic(string field, object value) => typeof(FrmMain).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
         private static object GetStatic(string field) => typeof(FrmMain).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         private static void Invoke(string method) => typeof(FrmMain).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        private static readonly string s_log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", $"StarterSync_{DateTime.Now:yyyy-MM-dd}.txt");
+        private static string Log() => File.Exists(s_log) ? File.ReadAllText(s_log) : "";
 
         public SyncTests()
         {
@@ -123,24 +125,46 @@ namespace Starter.Tests
             ConfigurationCO.SetManagerInfo("Uniplus", "", 5432, "", "");
             Invoke("SyncProcess");
             Assert.False((bool)GetStatic("s_run"));
-            var log = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", $"StarterSync_{DateTime.Now:yyyy-MM-dd}.txt"));
-            Assert.Contains("Não foram definidas as configurações de sincronização", log);
+            Assert.Contains("Não foram definidas as configurações de sincronização", Log());
         }
 
         [Fact]
         public void ApiControllerStartsAndStopsTheSyncThreads()
         {
             var controller = new Starter.Sync.Controllers.SynchronizeController();
-            Assert.IsType<System.Web.Http.Results.OkResult>(controller.Start());
+            var log = Log().Length;
+            var results = new object[2];
+            System.Threading.Tasks.Parallel.For(0, 2, i => results[i] = controller.Start()); // two requests close together
+            Assert.All(results, r => Assert.IsType<System.Web.Http.Results.OkResult>(r));
 
             var deadline = DateTime.Now.AddSeconds(20);
             while (InternalCO.GetValue(InternalCO.EInternal.StatusLink) != "1" && DateTime.Now < deadline) Thread.Sleep(200);
             Assert.Equal("1", InternalCO.GetValue(InternalCO.EInternal.StatusLink));
+            Thread.Sleep(1500);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(Log().Substring(log), "Processo de atualização de produtos iniciado"));
 
             Assert.IsType<System.Web.Http.Results.OkResult>(controller.Stop());
             Assert.Equal("0", InternalCO.GetValue(InternalCO.EInternal.StatusLink));
             Assert.False((bool)GetStatic("s_run"));
             Thread.Sleep(1500);
+        }
+
+        [Fact]
+        public void ApiFailsToStartWhenItsPortIsTaken()
+        {
+            var taken = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 10009);
+            taken.Start();
+            try
+            {
+                var log = Log().Length;
+                typeof(FrmMain).GetMethod("ApiProcess", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new FrmMain(), null);
+                Assert.Contains("Não foi possível iniciar a API do StarterSync", Log().Substring(log));
+                Assert.DoesNotContain("API do StarterSync Iniciada", Log().Substring(log));
+            }
+            finally
+            {
+                taken.Stop();
+            }
         }
     }
 }

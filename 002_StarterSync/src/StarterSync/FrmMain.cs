@@ -36,6 +36,7 @@ namespace Starter.Sync
         private static Thread s_linkMonitor = null;
         private static Thread s_updateProduct = null;
         private static Thread s_updateCustomer = null;
+        private static readonly object s_locker = new object();
         protected override void OnLoad(EventArgs e)
         {
             Visible = false;
@@ -92,33 +93,46 @@ namespace Starter.Sync
         //INICIA THREAD DE SINCRONIZAÇÃO
         public static void StartSyncThread()
         {
-            if (!s_run)
+            lock (s_locker)
             {
-                s_thread = new Thread(new ThreadStart(SyncProcess))
+                if (!s_run)
                 {
-                    CurrentCulture = CultureInfo.CurrentCulture
-                };
-                s_thread.Start();
+                    //AGUARDA O FIM DAS THREADS DA EXECUÇÃO ANTERIOR
+                    s_thread?.Join();
+                    s_linkMonitor?.Join();
+                    s_updateProduct?.Join();
+                    s_updateCustomer?.Join();
+
+                    s_run = true;
+                    s_thread = new Thread(new ThreadStart(SyncProcess))
+                    {
+                        CurrentCulture = CultureInfo.CurrentCulture
+                    };
+                    s_thread.Start();
+                }
             }
         }
         //FINALIZA THREAD DE SINCRONIZAÇÃO
         public static void StopSyncThread()
         {
-            if (s_run)
+            lock (s_locker)
             {
-                try
+                if (s_run)
                 {
-                    LogHelper.Write("Finalizando processos...");
-                    s_run = false;
-                    s_activeLink = null;
-                    Thread.Sleep(1300);
-                    SetIconDeactive();
-                    InternalCO.InsertOrUpdate(InternalCO.EInternal.StatusLink, "0");
-                    LogHelper.Write("Processos finalizados e link marcado como inativo.\n");
-                }
-                catch (Exception ex)
-                {
-                    LogHelper.Write("Erro ao desligar link remoto", ex);
+                    try
+                    {
+                        LogHelper.Write("Finalizando processos...");
+                        s_run = false;
+                        s_activeLink = null;
+                        Thread.Sleep(1300);
+                        SetIconDeactive();
+                        InternalCO.InsertOrUpdate(InternalCO.EInternal.StatusLink, "0");
+                        LogHelper.Write("Processos finalizados e link marcado como inativo.\n");
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.Write("Erro ao desligar link remoto", ex);
+                    }
                 }
             }
         }
@@ -135,16 +149,22 @@ namespace Starter.Sync
             WebApiConfig.Config(config);
 
             _server = new HttpSelfHostServer(config);
-            _server.OpenAsync();
 
-            LogHelper.Write("API do StarterSync Iniciada.");
+            try
+            {
+                _server.OpenAsync().Wait();
+
+                LogHelper.Write("API do StarterSync Iniciada.");
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Write("Não foi possível iniciar a API do StarterSync.", ex.GetBaseException());
+            }
         }
 
         //THREAD PRINCIPAL DE SINCRONIZAÇÃO
         private static void SyncProcess()
         {
-            s_run = true;
-
             try
             {
                 var settings = ConfigurationCO.ValidateManager();
