@@ -1,6 +1,8 @@
 using Starter.Library.BO.Lib;
 using Starter.Library.CO.Lib;
 using System;
+using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using Xunit;
 
@@ -27,7 +29,23 @@ namespace Starter.Tests
             Assert.Equal(0, indexes.Rows.Count);
             Assert.True(indexes.Columns.Contains("index_name") && indexes.Columns.Contains("table_name"));
         }
-    
+
+        [Fact]
+        public void FailedCommandRollsBackItsTransactionAndNullParametersKeepTheirType()
+        {
+            Database.Reset();
+            var database = new DbSqlServerBO();
+            database.AddParam("Key", 50, DbType.Int16);
+            database.ExecuteNonQuery("INSERT INTO [Internal] ([Key], [Value]) VALUES (@Key, 'x')", false);
+            Assert.ThrowsAny<SqlException>(() => database.ExecuteNonQuery("INSERT INTO [Nothing] VALUES (1)"));
+            Assert.Null(Database.Scalar("SELECT [Value] FROM [Internal] WHERE [Key] = 50"));
+
+            database.AddParam("Discount", null, DbType.Decimal);
+            database.AddParam("Filter", null);
+            Assert.Equal(DBNull.Value, database.ExecuteScalar("SELECT @Discount", false));
+            Assert.Equal("", database.ExecuteScalar("SELECT @Filter"));
+        }
+
         [Fact]
         public void ConnectionTestFailsWhenTheLocalDatabaseDoesNotAnswer()
         {

@@ -67,6 +67,7 @@ namespace Starter.Tests
         public void FullSyncBringsEveryRegisterFromModerniza()
         {
             Assert.True(SyncCO.TestConnection());
+            Database.Execute("INSERT INTO produto VALUES (502, 1, 'Ovos avulsos', 0.85, NULL, NULL, getdate())", "Lojamix"); // no unit of measure
             SyncWork(false);
 
             Assert.Equal("Loja Centro", CompanyCO.GetSingle().Rows[0]["Name"]);
@@ -82,6 +83,7 @@ namespace Starter.Tests
             Assert.Equal("11222333000181", Starter.Library.CO.Persons.CustomerCO.Find("31", "").Rows[0]["Document"]);
             Assert.Equal("Picanha", CodeCO.GetSingleWithProduct("2000501").Rows[0]["Name"]);
             Assert.Equal((short)3, Convert.ToInt16(ProductCO.Find("501", "", true).Rows[0]["DecimalPlaces"]));
+            Assert.Equal((short)0, Convert.ToInt16(ProductCO.Find("502", "", true).Rows[0]["DecimalPlaces"]));
             Assert.Equal(2L, Convert.ToInt64(Database.Scalar("SELECT COUNT(*) FROM [Barcode]")));
             Assert.Equal(DateTime.Today, Convert.ToDateTime(InternalCO.GetValue(InternalCO.EInternal.LastProductSync)).Date);
             Assert.NotEmpty(InternalCO.GetValue(InternalCO.EInternal.LastCustomerSync));

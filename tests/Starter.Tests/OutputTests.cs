@@ -84,6 +84,12 @@ namespace Starter.Tests
             var database = new DbSqlServerBO();
             OperationPaymentCO.Insert(database, supply, OperationPaymentCO.EPayment.Money, 100m, 0);
             database.Commit();
+            var discounted = OperationCO.Insert(null, OperationCO.EOperation.Sale, 2); // a sale's discount, paid by two other means than cash
+            OperationDetailCO.Insert(discounted, 100, 1, 25.90m, 25.90m);
+            OperationCO.Update(database, discounted, null, null, 5m);
+            OperationPaymentCO.Insert(database, discounted, OperationPaymentCO.EPayment.DebitCard, 10m, 0);
+            OperationPaymentCO.Insert(database, discounted, OperationPaymentCO.EPayment.PIX, 10.90m, 0);
+            database.Commit();
 
             var slip = Print(printer => PrinterCO.PrintOperation(supply, printer));
             Assert.Contains("SUPRIMENTO", slip);
@@ -91,7 +97,8 @@ namespace Starter.Tests
 
             var resume = Print(printer => PrinterCO.PrintResume(-1, DateTime.Today, DateTime.Today, printer));
             Assert.Contains("OPERADOR: (Todos os Operadores)", resume);
-            Assert.Contains("VENDAS: 50.00", resume);
+            Assert.Contains("VENDAS: 70.90", resume);
+            Assert.Contains("DESCONTO EM VENDAS: 5.00", resume);
             Assert.Contains("SUPRIMENTO: 100.00", resume);
             Assert.Contains("ITENS CANCELADOS: 20.00", resume);
             Assert.Contains("Vera Vendedora: 50.00", resume);
@@ -130,14 +137,16 @@ namespace Starter.Tests
             var id = OperationCO.Insert(null, OperationCO.EOperation.Sale, 2);
             OperationDetailCO.Insert(id, 100, 1, 25.90m, 25.90m);
             var database = new DbSqlServerBO();
-            OperationPaymentCO.Insert(database, id, OperationPaymentCO.EPayment.PIX, 25.90m, 0);
+            OperationCO.Update(database, id, null, null, 2.50m);
+            OperationPaymentCO.Insert(database, id, OperationPaymentCO.EPayment.PIX, 23.40m, 0);
             database.Commit();
 
             var mail = SendEmail();
             Assert.Contains("To: gerente@example.com", mail);
             Assert.Contains("Resumo", mail);
             Assert.Contains("(Todos os Operadores)", mail);
-            Assert.Contains("<td>PIX</td><td>R$25.90</td>", mail);
+            Assert.Contains("<td>PIX</td><td>R$23.40</td>", mail);
+            Assert.Contains("<td>Desconto em vendas</td><td>R$2.50</td>", mail);
             Assert.Contains("display:none;", mail);
 
             SaleTests.RecordSale();

@@ -164,7 +164,7 @@ namespace Starter.Library.DAO.Synchronize
                     Name = FormatString(row["nome"], 80),
                     Price = Convert.ToDecimal(row["preco"]),
                     Unit = FormatString(row["unidade"], 3),
-                    DecimalPlaces = Convert.ToInt16(row["casasdecimais"])
+                    DecimalPlaces = row.IsNull("casasdecimais") ? (short)0 : Convert.ToInt16(row["casasdecimais"])
                 });
             }
 

@@ -101,7 +101,7 @@ namespace Starter.Library.BO.Lib
             {
                 if (_parameters[i].ParameterName == parameterName) { _parameters.Remove(_parameters[i]); }
             }
-            SqlParameter parameter = new SqlParameter(parameterName, TypeConvert(parameterType)) { Value = (parameterValue ?? string.Empty) };
+            SqlParameter parameter = new SqlParameter(parameterName, TypeConvert(parameterType)) { Value = (parameterValue ?? (parameterType == DbType.String ? (object)string.Empty : DBNull.Value)) };
             _parameters.Add(parameter);
         }
 
@@ -158,7 +158,7 @@ namespace Starter.Library.BO.Lib
                 }
 
             }
-            catch { throw; }
+            catch { if (closeConnection) { Rollback(); } throw; }
             finally { if (closeConnection) { if (useTransaction) { Commit(); } CloseConnection(); } }
         }
 
@@ -190,7 +190,7 @@ namespace Starter.Library.BO.Lib
                     return command.ExecuteNonQuery();
                 }
             }
-            catch { throw; }
+            catch { if (closeConnection) { Rollback(); } throw; }
             finally { if (closeConnection) { if (useTransaction) { Commit(); } CloseConnection(); } }
         }
 

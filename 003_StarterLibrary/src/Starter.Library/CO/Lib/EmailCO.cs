@@ -4,6 +4,7 @@ using Starter.Library.CO.General;
 using Starter.Library.CO.Operations;
 using Starter.Library.CO.Persons;
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Mail;
 using System.Text;
@@ -55,7 +56,7 @@ namespace Starter.Library.CO.Lib
             decimal.TryParse(dtDetail.Compute("SUM(Total)", "CanceledItem = 1").ToString(), out decimal vCI_1);
             decimal.TryParse(dtDetail.Compute("SUM(Discount)", "CanceledItem = 1").ToString(), out decimal vCI_2);
             sb.Replace("{7}", (vCI_1 + vCI_2).ToString("N2"));
-            decimal.TryParse(dtPayment.Compute("SUM(Discount)", "OperationType = 1 AND PaymentType = 1").ToString(), out decimal valDisc);
+            decimal valDisc = dtPayment.Select("OperationType = 1").GroupBy(r => r["OperationId"]).Sum(g => Convert.ToDecimal(g.First()["Discount"]));
             sb.Replace("{8}", valDisc.ToString("N2"));
             decimal.TryParse(dtDetail.Compute("SUM(Discount)", "CanceledOperation = 0 AND CanceledItem = 0").ToString(), out decimal valDiscn);
             sb.Replace("{9}", valDiscn.ToString("N2"));

@@ -27,7 +27,7 @@ namespace Starter.Library.DAO.Operations
 
             var query = new StringBuilder();
 
-            query.Append("SELECT p.[Type] AS PaymentType, p.[Value], o.[Type] AS OperationType, o.Discount, o.SellerId ");
+            query.Append("SELECT p.OperationId, p.[Type] AS PaymentType, p.[Value], o.[Type] AS OperationType, o.Discount, o.SellerId ");
             query.Append("FROM [OperationPayment] AS p ");
             query.Append("INNER JOIN [Operation] AS o ON p.OperationId = o.Id ");
             query.Append("WHERE (o.CreatedDate BETWEEN @StartDate AND @EndDate) ");

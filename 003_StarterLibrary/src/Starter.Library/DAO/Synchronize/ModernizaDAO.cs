@@ -177,7 +177,7 @@ namespace Starter.Library.DAO.Synchronize
                     Name = FormatString(row["nome"], 80),
                     Price = Convert.ToDecimal(row["preco_venda"]),
                     Unit = FormatString(row["sigla"], 3),
-                    DecimalPlaces = Convert.ToInt16(row["casas_decimais"])
+                    DecimalPlaces = row.IsNull("casas_decimais") ? (short)0 : Convert.ToInt16(row["casas_decimais"])
                 });
             }
 
