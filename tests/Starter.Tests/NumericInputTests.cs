@@ -49,6 +49,24 @@ namespace Starter.Tests
         }
 
         [Fact]
+        public void EnterClickKeysAndLeavingReachTheSubscribers()
+        {
+            var input = new NumericInput { CasasDecimais = 2, ValorMaximo = 99999 };
+            var raised = new System.Collections.Generic.List<string>();
+            input.Enter += (s, e) => raised.Add("Enter " + input.Text);
+            input.Click += (s, e) => raised.Add("Click");
+            input.KeyPress += (s, e) => raised.Add("KeyPress " + e.KeyChar);
+            input.LostFocus += (s, e) => raised.Add("LostFocus " + input.Text);
+
+            input.Text = Number("1,234.50");
+            Raise(input, "OnEnter", System.EventArgs.Empty);
+            Raise(input, "OnClick", System.EventArgs.Empty);
+            Accepts(input, '7');
+            Raise(input, "OnLostFocus", System.EventArgs.Empty);
+            Assert.Equal(new[] { "Enter " + Number("1234.50"), "Click", "KeyPress 7", "LostFocus " + Number("1,234.50") }, raised);
+        }
+
+        [Fact]
         public void ValueIsReadAndWrittenWithItsSignAndColour()
         {
             var input = new NumericInput { CasasDecimais = 3, AceitaNegativo = true, ValorMaximo = 99999 };
@@ -69,6 +87,7 @@ namespace Starter.Tests
             Assert.True(Accepts(input, '7'));
             Assert.False(Accepts(input, 'a'));
             Assert.True(Accepts(input, '\b'));
+            Assert.All(new[] { '\u0001', '\u0003', '\u0016', '\u0018' }, key => Assert.True(Accepts(input, key))); // Ctrl+A, C, V, X
             Assert.True(Accepts(input, Format.NumberDecimalSeparator[0]));
             input.Text = Number("12.5");
             Assert.False(Accepts(input, Format.NumberDecimalSeparator[0]));

@@ -192,6 +192,7 @@ namespace Starter.Controls
         protected override void OnClick(EventArgs e)
         {
             this.SelectAll();
+            base.OnClick(e);
         }
 
         protected override void OnCreateControl()
@@ -203,12 +204,14 @@ namespace Starter.Controls
         protected override void OnEnter(EventArgs e)
         {
             this.Text = this.RemoverFormatacao(this.Text);
+            base.OnEnter(e);
         }
 
         protected override void OnLostFocus(EventArgs e)
         {
             this.Text = this.ConsistirValor(this.Text);
             this.Text = this.FormatarValor(this.Text);
+            base.OnLostFocus(e);
         }                     
         
         /// <summary>
@@ -216,11 +219,13 @@ namespace Starter.Controls
         /// </summary>
         protected override void OnKeyPress(KeyPressEventArgs e)
         {            
+            base.OnKeyPress(e);
+
             //Consiste o numero maximo de caracteres permitidos
             e.Handled = true;            
 
-            //Tecla backspace e sempre aceita
-            if (e.KeyChar.Equals('\b'))
+            //Teclas backspace, selecionar tudo (Ctrl+A), copiar (Ctrl+C), colar (Ctrl+V) e recortar (Ctrl+X) sao sempre aceitas
+            if (e.KeyChar.Equals('\b') || e.KeyChar.Equals('\u0001') || e.KeyChar.Equals('\u0003') || e.KeyChar.Equals('\u0016') || e.KeyChar.Equals('\u0018'))
             {
                 e.Handled = false;
                 return;
