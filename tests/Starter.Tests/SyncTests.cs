@@ -21,8 +21,8 @@ namespace Starter.Tests
         private static void SetStatic(string field, object value) => typeof(FrmMain).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
         private static object GetStatic(string field) => typeof(FrmMain).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         private static void Invoke(string method) => typeof(FrmMain).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        private static readonly string s_log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", $"StarterSync_{DateTime.Now:yyyy-MM-dd}.txt");
-        private static string Log() => File.Exists(s_log) ? File.ReadAllText(s_log) : "";
+        private static string LogPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", $"StarterSync_{DateTime.Now:yyyy-MM-dd}.txt");
+        private static string Log() => File.Exists(LogPath) ? File.ReadAllText(LogPath) : "";
 
         public SyncTests()
         {
@@ -158,8 +158,9 @@ namespace Starter.Tests
             {
                 var log = Log().Length;
                 typeof(FrmMain).GetMethod("ApiProcess", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new FrmMain(), null);
-                Assert.Contains("Não foi possível iniciar a API do StarterSync", Log().Substring(log));
-                Assert.DoesNotContain("API do StarterSync Iniciada", Log().Substring(log));
+                var added = Log().Substring(log);
+                Assert.Contains("Não foi possível iniciar a API do StarterSync", added);
+                Assert.DoesNotContain("API do StarterSync Iniciada", added);
             }
             finally
             {
