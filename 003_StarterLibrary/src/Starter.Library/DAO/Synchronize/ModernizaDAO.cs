@@ -35,17 +35,17 @@ namespace Starter.Library.DAO.Synchronize
                 company = new CompanyBO
                 {
                     Id = Convert.ToInt32(table.Rows[0]["id_filial"]),
-                    Name = FormatString(table.Rows[0]["nome_fantasia"], 80),
-                    Document = FormatString(table.Rows[0]["cnpj"], 14),
-                    Email = FormatString(table.Rows[0]["email"], 100),
-                    Phone = phone.Length > 9 && phone.Length <= 11 ? phone : string.Empty,
-                    PostalCode = FormatString(table.Rows[0]["cep"], 8),
-                    Street = FormatString(table.Rows[0]["logradouro"], 80),
-                    Number = FormatString(table.Rows[0]["endereco_numero"], 7),
-                    Complement = FormatString(table.Rows[0]["complemento"], 80),
-                    District = FormatString(table.Rows[0]["bairro"], 80),
-                    City = FormatString(table.Rows[0]["cidade"], 80),
-                    State = FormatString(table.Rows[0]["uf"], 3)
+                    Name = FormatString(table.Rows[0]["nome_fantasia"], CompanyBO.NAME_LENGTH),
+                    Document = FormatString(table.Rows[0]["cnpj"], CompanyBO.DOCUMENT_LENGTH),
+                    Email = FormatString(table.Rows[0]["email"], CompanyBO.EMAIL_LENGTH),
+                    Phone = phone.Length > 9 && phone.Length <= CompanyBO.PHONE_LENGTH ? phone : string.Empty,
+                    PostalCode = FormatString(table.Rows[0]["cep"], CompanyBO.ZIPCODE_LENGTH),
+                    Street = FormatString(table.Rows[0]["logradouro"], CompanyBO.STREET_LENGTH),
+                    Number = FormatString(table.Rows[0]["endereco_numero"], CompanyBO.NUMBER_LENGTH),
+                    Complement = FormatString(table.Rows[0]["complemento"], CompanyBO.COMPLEMENT_LENGTH),
+                    District = FormatString(table.Rows[0]["bairro"], CompanyBO.DISTRICT_LENGTH),
+                    City = FormatString(table.Rows[0]["cidade"], CompanyBO.CITY_LENGTH),
+                    State = FormatString(table.Rows[0]["uf"], CompanyBO.STATE_LENGTH)
                 };                
             }
 
@@ -80,10 +80,10 @@ namespace Starter.Library.DAO.Synchronize
                 {
                     Id = Convert.ToInt32(row["id_usuario"]),
                     Active = Convert.ToBoolean(row["ativo"]),
-                    Login = FormatString(row["login"], 10),
-                    Name = FormatString(row["nome"], 60),
+                    Login = FormatString(row["login"], UserBO.LOGIN_LENGTH),
+                    Name = FormatString(row["nome"], UserBO.NAME_LENGTH),
                     Discount = string.IsNullOrEmpty(discount) ? 0 : Convert.ToDecimal(discount),
-                    Password = FormatString(row["senha"], 255),
+                    Password = FormatString(row["senha"], UserBO.PASSWD_LENGTH),
                     IsManager = CheckPermission(permissions, row["id_perfil_usuario"], "AppGerenciamentoOperacoesPdv"),
                     CancelOperation = CheckPermission(permissions, row["id_perfil_usuario"], "FncCancelamentoOperacaoPdv"),
                     CancelItem = CheckPermission(permissions, row["id_perfil_usuario"], "FncCancelamentoItemOperacaoPdv")
@@ -104,9 +104,9 @@ namespace Starter.Library.DAO.Synchronize
                 sellers.Add(new SellerBO
                 {
                     Id = Convert.ToInt32(row["id_usuario"]),
-                    Code = FormatString(row["id_usuario"], 14),
+                    Code = FormatString(row["id_usuario"], SellerBO.CODE_LENGTH),
                     Active = Convert.ToBoolean(row["ativo"]),
-                    Name = FormatString(row["nome"], 80)
+                    Name = FormatString(row["nome"], SellerBO.NAME_LENGTH)
                 });
             }
 
@@ -139,10 +139,10 @@ namespace Starter.Library.DAO.Synchronize
                 customers.Add(new CustomerBO
                 {
                     Id = Convert.ToInt32(row["id_entidade"]),
-                    Code = FormatString(row["id_entidade"], 14),
+                    Code = FormatString(row["id_entidade"], CustomerBO.CODE_LENGTH),
                     Active = Convert.ToBoolean(row["Ativo"]),
-                    Name = FormatString(row["nome"], 80),
-                    Document = FormatString(row["cnpjcpf"], 14)
+                    Name = FormatString(row["nome"], CustomerBO.NAME_LENGTH),
+                    Document = FormatString(row["cnpjcpf"], CustomerBO.DOCUMENT_LENGTH)
                 });
             }
 
@@ -173,10 +173,10 @@ namespace Starter.Library.DAO.Synchronize
                 {
                     Id = Convert.ToInt32(row["id_produto"]),
                     Active = row["situacao"].ToString() == "1",
-                    Code = FormatString(row["id_produto"], 20),
-                    Name = FormatString(row["nome"], 80),
+                    Code = FormatString(row["id_produto"], ProductBO.CODE_LENGTH),
+                    Name = FormatString(row["nome"], ProductBO.NAME_LENGTH),
                     Price = Convert.ToDecimal(row["preco_venda"]),
-                    Unit = FormatString(row["sigla"], 3),
+                    Unit = FormatString(row["sigla"], ProductBO.UNIT_LENGTH),
                     DecimalPlaces = row.IsNull("casas_decimais") ? (short)0 : Convert.ToInt16(row["casas_decimais"])
                 });
             }
@@ -205,7 +205,7 @@ namespace Starter.Library.DAO.Synchronize
                 codes.Add(new CodeBO
                 {
                     ProductId = Convert.ToInt32(row["id_produto"]),
-                    Code = FormatString(row["codigo_barras"], 20)
+                    Code = FormatString(row["codigo_barras"], CodeBO.CODE_LENGTH)
                 });
             }
 

@@ -32,17 +32,17 @@ namespace Starter.Library.DAO.Synchronize
                 company = new CompanyBO
                 {
                     Id = Convert.ToInt32(table.Rows[0]["id"]),
-                    Name = FormatString(table.Rows[0]["nome"], 80),
+                    Name = FormatString(table.Rows[0]["nome"], CompanyBO.NAME_LENGTH),
                     Document = FormatNumber(table.Rows[0]["cnpj"]),
-                    Email = FormatString(table.Rows[0]["email"], 100),
+                    Email = FormatString(table.Rows[0]["email"], CompanyBO.EMAIL_LENGTH),
                     Phone = FormatPhone(table.Rows[0]["telefone"]),
                     PostalCode = FormatNumber(table.Rows[0]["cep"]),
-                    Street = FormatString(table.Rows[0]["endereco"], 80),
-                    Number = FormatString(table.Rows[0]["numero"], 7),
-                    Complement = FormatString(table.Rows[0]["complemento"], 80),
-                    District = FormatString(table.Rows[0]["bairro"], 80),
-                    City = FormatString(table.Rows[0]["cidade"], 80),
-                    State = FormatString(table.Rows[0]["estado"], 3)
+                    Street = FormatString(table.Rows[0]["endereco"], CompanyBO.STREET_LENGTH),
+                    Number = FormatString(table.Rows[0]["numero"], CompanyBO.NUMBER_LENGTH),
+                    Complement = FormatString(table.Rows[0]["complemento"], CompanyBO.COMPLEMENT_LENGTH),
+                    District = FormatString(table.Rows[0]["bairro"], CompanyBO.DISTRICT_LENGTH),
+                    City = FormatString(table.Rows[0]["cidade"], CompanyBO.CITY_LENGTH),
+                    State = FormatString(table.Rows[0]["estado"], CompanyBO.STATE_LENGTH)
                 };
             }
 
@@ -65,10 +65,10 @@ namespace Starter.Library.DAO.Synchronize
                 {
                     Id = Convert.ToInt32(row["id"]),
                     Active = Convert.ToBoolean(row["inativo"]) == false,
-                    Login = FormatString(row["codigo"], 10),
-                    Name = FormatString(row["nome"], 60),
+                    Login = FormatString(row["codigo"], UserBO.LOGIN_LENGTH),
+                    Name = FormatString(row["nome"], UserBO.NAME_LENGTH),
                     Discount = Convert.ToDecimal(row["percentualdesconto"]),
-                    Password = FormatString(row["senha"], 255),
+                    Password = FormatString(row["senha"], UserBO.PASSWD_LENGTH),
                     IsManager = Convert.ToBoolean(row["administrador"]),
                     CancelOperation = Convert.ToBoolean(row["supervisor"]),
                     CancelItem = true
@@ -89,9 +89,9 @@ namespace Starter.Library.DAO.Synchronize
                 sellers.Add(new SellerBO
                 {
                     Id = Convert.ToInt32(row["id"]),
-                    Code = FormatString(row["codigo"], 14),
+                    Code = FormatString(row["codigo"], SellerBO.CODE_LENGTH),
                     Active = Convert.ToBoolean(row["inativo"]) == false,
-                    Name = FormatString(row["nome"], 80)
+                    Name = FormatString(row["nome"], SellerBO.NAME_LENGTH)
                 });
             }
 
@@ -118,9 +118,9 @@ namespace Starter.Library.DAO.Synchronize
                 customers.Add(new CustomerBO
                 {
                     Id = Convert.ToInt32(row["id"]),
-                    Code = FormatString(row["codigo"], 14),
+                    Code = FormatString(row["codigo"], CustomerBO.CODE_LENGTH),
                     Active = Convert.ToBoolean(row["inativo"]) == false,
-                    Name = FormatString(row["nome"], 80),
+                    Name = FormatString(row["nome"], CustomerBO.NAME_LENGTH),
                     Document = FormatNumber(row["cnpjcpf"])
                 });
             }
@@ -160,10 +160,10 @@ namespace Starter.Library.DAO.Synchronize
                 {
                     Id = Convert.ToInt32(row["id"]),
                     Active = Convert.ToBoolean(row["inativo"]) == false,
-                    Code = FormatString(row["codigo"], 20),
-                    Name = FormatString(row["nome"], 80),
+                    Code = FormatString(row["codigo"], ProductBO.CODE_LENGTH),
+                    Name = FormatString(row["nome"], ProductBO.NAME_LENGTH),
                     Price = Convert.ToDecimal(row["preco"]),
-                    Unit = FormatString(row["unidade"], 3),
+                    Unit = FormatString(row["unidade"], ProductBO.UNIT_LENGTH),
                     DecimalPlaces = row.IsNull("casasdecimais") ? (short)0 : Convert.ToInt16(row["casasdecimais"])
                 });
             }
@@ -188,11 +188,10 @@ namespace Starter.Library.DAO.Synchronize
             var codes = new List<CodeBO>(table.Rows.Count);
             foreach (DataRow row in table.Rows)
             {
-                var id = Convert.ToInt32(row["id"]);
                 codes.Add(new CodeBO
                 {
-                    ProductId = id,
-                    Code = FormatString(row["codigo"], 20)
+                    ProductId = Convert.ToInt32(row["id"]),
+                    Code = FormatString(row["codigo"], CodeBO.CODE_LENGTH)
                 });
             }
 
@@ -209,11 +208,10 @@ namespace Starter.Library.DAO.Synchronize
             codes.Capacity += eanTable.Rows.Count;
             foreach (DataRow row in eanTable.Rows)
             {
-                var id = Convert.ToInt32(row["idproduto"]);
                 codes.Add(new CodeBO
                 {
-                    ProductId = id,
-                    Code = FormatString(row["ean"], 20)
+                    ProductId = Convert.ToInt32(row["idproduto"]),
+                    Code = FormatString(row["ean"], CodeBO.CODE_LENGTH)
                 });
             }
 
