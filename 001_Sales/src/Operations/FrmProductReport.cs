@@ -171,10 +171,10 @@ namespace Starter.Sales.Operations
             }
         }
 
-        private void DisableControls(bool enabled)
+        private void DisableControls(bool disabled)
         {
-            this.btnPrint.Enabled = !enabled;
-            this.btnClose.Enabled = !enabled;
+            this.btnPrint.Enabled = !disabled;
+            this.btnClose.Enabled = !disabled;
         }
 
         #endregion

@@ -145,15 +145,15 @@ namespace Starter.Sales.Operations
                     return;
                 }
 
-                var emailResult = CompanyCO.GetSingle();
+                var company = CompanyCO.GetSingle();
 
-                if (emailResult.Rows.Count < 1)
+                if (company.Rows.Count < 1)
                 {
                     MsgHelper.Alert("Não foi possível carregar as informações da empresa.");
                     return;
                 }
 
-                var email = emailResult.Rows[0]["Email"].ToString();
+                var email = company.Rows[0]["Email"].ToString();
 
                 if (string.IsNullOrEmpty(email))
                 {
@@ -197,11 +197,11 @@ namespace Starter.Sales.Operations
             }
         }
 
-        private void DisableControls(bool enabled)
+        private void DisableControls(bool disabled)
         {
-            this.btnPrint.Enabled = !enabled;
-            this.btnEmail.Enabled = !enabled;
-            this.btnClose.Enabled = !enabled;
+            this.btnPrint.Enabled = !disabled;
+            this.btnEmail.Enabled = !disabled;
+            this.btnClose.Enabled = !disabled;
         }
 
         private void CheckNeedRestart()

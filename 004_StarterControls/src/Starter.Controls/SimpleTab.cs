@@ -10,12 +10,12 @@ namespace Starter.Controls
         #region substitui a pintura da área de não cliente
 
         // Constantes
-        private const int ID_MESSAGE = 0x1328;
+        private const int TCM_ADJUSTRECT = 0x1328;
 
         protected override void WndProc(ref Message m)
         {
             // Não executa o comportamento padrão (que desenharia a Borda)
-            if (m.Msg != ID_MESSAGE || this.DesignMode)
+            if (m.Msg != TCM_ADJUSTRECT || this.DesignMode)
                 base.WndProc(ref m);
         }
         #endregion

@@ -20,7 +20,7 @@ namespace Starter.Shared.Internal
 
         public static string LocalMachineName() => Environment.MachineName;
 
-        public static string SOVersion() => Environment.OSVersion.VersionString;
+        public static string OsVersion() => Environment.OSVersion.VersionString;
 
         /// <summary>
         /// Memória física total (MemTotal de /proc/meminfo, onde o Mono roda)

@@ -2,7 +2,7 @@ namespace Starter.Sales.Lib.Messages.Beep
 {
     internal interface IBeep
     {
-        void Play(uint frequence, int time);
+        void Play(uint frequency, int time);
 
         void Stop();
     }

@@ -182,11 +182,11 @@ namespace Starter.Library.CO.General
         /// <summary>
         /// Configurações do identificador de código de barras
         /// </summary>
-        public static void SetTagInfo(bool sellByWeight, string digitIdentifier, string CodeSize)
+        public static void SetTagInfo(bool sellByWeight, string digitIdentifier, string codeSize)
         {
             WriteLocal("TagBalance", "SellByWeight", sellByWeight ? NumberOne : NumberZero);
             WriteLocal("TagBalance", "DigitIdentifier", digitIdentifier);
-            WriteLocal("TagBalance", "CodeSize", CodeSize);
+            WriteLocal("TagBalance", "CodeSize", codeSize);
         }
 
         /// <summary>
@@ -310,11 +310,11 @@ namespace Starter.Library.CO.General
         /// <returns></returns>
         public static SaleRemove GetDeleteInfo()
         {
-            int.TryParse(ReadLocal("Remove", "RemoveIndex"), out int ri);
+            int.TryParse(ReadLocal("Remove", "RemoveIndex"), out int removeIndex);
             return new SaleRemove
             {
                 Active = ReadLocal("Remove", "AutoRemove") == NumberOne,
-                IgnoreIndex = ri
+                IgnoreIndex = removeIndex
             };
         }
 
@@ -328,12 +328,12 @@ namespace Starter.Library.CO.General
             string database = string.Empty;
             string dbSystem = ReadLocal("Manager", "DbSystem");
             string password = ReadLocal("Manager", "DbPassword");
-            string codedb = ReadLocal("Manager", "DbName");
+            string dbName = ReadLocal("Manager", "DbName");
             switch (dbSystem)
             {
                 case "Moderniza":
                     name = SyncCO.ESystem.Moderniza;
-                    database = string.IsNullOrEmpty(codedb) ? "Lojamix" : codedb;
+                    database = string.IsNullOrEmpty(dbName) ? "Lojamix" : dbName;
                     break;
                 case "Uniplus":
                     name = SyncCO.ESystem.Uniplus;

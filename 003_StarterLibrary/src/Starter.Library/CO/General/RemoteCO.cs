@@ -71,7 +71,7 @@ namespace Starter.Library.CO.General
                 if (allowSend)
                 {
                     var server     = HashHelper.Base64Decode(@"aHR0cHM6Ly9zdGFydGVyLmRldmNvcmUuY29tLmJyL2FwaS9zeW5j");
-                    var terminal   = GetIterminalInfo(appVersion);
+                    var terminal   = GetTerminalInfo(appVersion);
 
                     s_updated = PostRequest(server, terminal);
                 }
@@ -181,7 +181,7 @@ namespace Starter.Library.CO.General
             return HashHelper.Sha1Encrypt((currTime.Day * currTime.Month * int.Parse(currYear) * 3).ToString());
         }
 
-        private static ITerminal GetIterminalInfo(string appVersion)
+        private static ITerminal GetTerminalInfo(string appVersion)
         {
             var balanceConfig  = ConfigurationCO.GetBalanceInfo();
             var printerConfig  = ConfigurationCO.GetPrinterInfo();
@@ -214,7 +214,7 @@ namespace Starter.Library.CO.General
                     RemoveOperations = ConfigurationCO.GetDeleteInfo().Active,
                     Processor = OsConfiguration.ProcessorName(),
                     MachineName = OsConfiguration.LocalMachineName(),
-                    OsVersion = OsConfiguration.SOVersion(),
+                    OsVersion = OsConfiguration.OsVersion(),
                     MemorySize = OsConfiguration.PhysicalMemory(),
                     MacAddress = OsConfiguration.MacAddress(true, false),
                     SqlVersion = DatabaseCO.GetServerVersion()

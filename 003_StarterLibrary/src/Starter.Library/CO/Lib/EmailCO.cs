@@ -49,17 +49,17 @@ namespace Starter.Library.CO.Lib
             decimal.TryParse(dtPayment.Compute("SUM(Value)", "OperationType = 3").ToString(), out decimal valExpend);
             sb.Replace("{5}", valExpend.ToString("N2"));
 
-            decimal.TryParse(dtDetail.Compute("SUM(Total)", "CanceledOperation = 1 AND CanceledItem = 0").ToString(), out decimal vCO_1);
-            decimal.TryParse(dtDetail.Compute("SUM(Discount)", "CanceledOperation = 1 AND CanceledItem = 0").ToString(), out decimal vCO_2);
-            sb.Replace("{6}", (vCO_1 + vCO_2).ToString("N2"));
+            decimal.TryParse(dtDetail.Compute("SUM(Total)", "CanceledOperation = 1 AND CanceledItem = 0").ToString(), out decimal canceledSale);
+            decimal.TryParse(dtDetail.Compute("SUM(Discount)", "CanceledOperation = 1 AND CanceledItem = 0").ToString(), out decimal canceledSaleDiscount);
+            sb.Replace("{6}", (canceledSale + canceledSaleDiscount).ToString("N2"));
 
-            decimal.TryParse(dtDetail.Compute("SUM(Total)", "CanceledItem = 1").ToString(), out decimal vCI_1);
-            decimal.TryParse(dtDetail.Compute("SUM(Discount)", "CanceledItem = 1").ToString(), out decimal vCI_2);
-            sb.Replace("{7}", (vCI_1 + vCI_2).ToString("N2"));
-            decimal valDisc = dtPayment.Select("OperationType = 1").GroupBy(r => r["OperationId"]).Sum(g => Convert.ToDecimal(g.First()["Discount"]));
-            sb.Replace("{8}", valDisc.ToString("N2"));
-            decimal.TryParse(dtDetail.Compute("SUM(Discount)", "CanceledOperation = 0 AND CanceledItem = 0").ToString(), out decimal valDiscn);
-            sb.Replace("{9}", valDiscn.ToString("N2"));
+            decimal.TryParse(dtDetail.Compute("SUM(Total)", "CanceledItem = 1").ToString(), out decimal canceledItem);
+            decimal.TryParse(dtDetail.Compute("SUM(Discount)", "CanceledItem = 1").ToString(), out decimal canceledItemDiscount);
+            sb.Replace("{7}", (canceledItem + canceledItemDiscount).ToString("N2"));
+            decimal saleDiscount = dtPayment.Select("OperationType = 1").GroupBy(r => r["OperationId"]).Sum(g => Convert.ToDecimal(g.First()["Discount"]));
+            sb.Replace("{8}", saleDiscount.ToString("N2"));
+            decimal.TryParse(dtDetail.Compute("SUM(Discount)", "CanceledOperation = 0 AND CanceledItem = 0").ToString(), out decimal itemDiscount);
+            sb.Replace("{9}", itemDiscount.ToString("N2"));
 
             decimal.TryParse(dtPayment.Compute("SUM(Value)", "OperationType = 1 AND PaymentType = 1").ToString(), out decimal moneyValue);
             sb.Replace("{10}", moneyValue.ToString("N2"));

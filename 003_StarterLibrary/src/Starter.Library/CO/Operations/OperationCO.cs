@@ -71,9 +71,9 @@ namespace Starter.Library.CO.Operations
 			return OperationDAO.Insert(database, type, userId);
 		}
 
-		public static void Update(DbSqlServerBO database, int operationId, int? custumerId, int? sellerId, decimal discount)
+		public static void Update(DbSqlServerBO database, int operationId, int? customerId, int? sellerId, decimal discount)
 		{
-			OperationDAO.Update(database, operationId, custumerId, sellerId, discount);
+			OperationDAO.Update(database, operationId, customerId, sellerId, discount);
 		}
 
 		public static void DeleteAll(DbSqlServerBO database, DateTime earlierDate)

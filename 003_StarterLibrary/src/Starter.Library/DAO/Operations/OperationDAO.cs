@@ -95,7 +95,7 @@ namespace Starter.Library.DAO.Operations
                                 : int.Parse(database.ExecuteScalar(query.ToString(), false).ToString());
         }
 
-        public static void Update(DbSqlServerBO database, int operationId, int? custumerId, int? sellerId, decimal discount)
+        public static void Update(DbSqlServerBO database, int operationId, int? customerId, int? sellerId, decimal discount)
         {
             database.ClearParameters();
 
@@ -106,8 +106,8 @@ namespace Starter.Library.DAO.Operations
 
             query.Append("UPDATE [Operation] SET CustomerId = @CustomerId, SellerId = @SellerId, Discount = @Discount WHERE Id = @Id");
 
-            if (custumerId.HasValue)
-                database.AddParam("CustomerId", custumerId.Value, DbType.Int32);
+            if (customerId.HasValue)
+                database.AddParam("CustomerId", customerId.Value, DbType.Int32);
             else
                 query.Replace("@CustomerId", "NULL");
 

@@ -63,16 +63,16 @@ namespace Starter.Library.CO.Devices.Balance
                 serialPort.Encoding = Encoding.UTF8;
                 serialPort.WriteLine(Convert.ToString((char)05));
                 System.Threading.Thread.Sleep(500);
-                StringBuilder hexValue = new StringBuilder();
+                StringBuilder digits = new StringBuilder();
                 foreach (string buffer in BalanceCO.BalanceBuffer)
                 {
                     for (int i = 0; i < buffer.Length; i++)
                     {
                         char character = buffer[i];
-                        if (character >= '0' && character <= '9') { hexValue.Append(character.ToString()); }
+                        if (character >= '0' && character <= '9') { digits.Append(character.ToString()); }
                     }
                 }
-                decimal.TryParse(hexValue.ToString(), out weight);
+                decimal.TryParse(digits.ToString(), out weight);
                 weight = weight / 1000m;
                 BalanceCO.BalanceBuffer = new List<string>();
                 return true;
@@ -93,16 +93,16 @@ namespace Starter.Library.CO.Devices.Balance
                 serialPort.Encoding = Encoding.UTF8;
                 serialPort.WriteLine(Convert.ToString((char)05));
                 System.Threading.Thread.Sleep(500);
-                StringBuilder hexValue = new StringBuilder();
+                StringBuilder digits = new StringBuilder();
                 foreach (string buffer in BalanceCO.BalanceBuffer)
                 {
                     for (int i = 0; i < buffer.Length; i++)
                     {
                         char character = buffer[i];
-                        if (character >= '0' && character <= '9') { hexValue.Append(character.ToString()); }
+                        if (character >= '0' && character <= '9') { digits.Append(character.ToString()); }
                     }
                 }
-                decimal.TryParse(hexValue.ToString(), out weight);
+                decimal.TryParse(digits.ToString(), out weight);
                 weight = weight / 1000m;
                 BalanceCO.BalanceBuffer = new List<string>();
                 return true;
