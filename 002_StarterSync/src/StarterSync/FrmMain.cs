@@ -167,9 +167,7 @@ namespace Starter.Sync
         {
             try
             {
-                var settings = ConfigurationCO.ValidateManager();
-
-                if (settings)
+                if (ConfigurationCO.ValidateManager())
                 {
                     bool connect = false;
 

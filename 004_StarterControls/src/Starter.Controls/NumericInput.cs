@@ -27,7 +27,7 @@ namespace Starter.Controls
                 Font = new Font("Microsoft Sans Serif", 9);
             
                 TextAlign = HorizontalAlignment.Right;
-                ValorMaximo = 32767;
+                ValorMaximo = short.MaxValue;
                 
                 InitializeComponent();
                 
@@ -43,7 +43,7 @@ namespace Starter.Controls
         #region Campos
 
         [Category(CategoryName)]
-        [DefaultValueAttribute((short)32767)]
+        [DefaultValueAttribute(short.MaxValue)]
         private long _valorMaximo;
 
         [Category(CategoryName)]
@@ -454,11 +454,11 @@ namespace Starter.Controls
             //Adiciona mais um caractere para o separador de milhar
             if (this.ValorMaximo.ToString().Length % 3 != 0)
             {
-                base.MaxLength += (int)Math.Truncate(this.ValorMaximo.ToString().Length / (decimal)3);
+                base.MaxLength += (int)Math.Truncate(this.ValorMaximo.ToString().Length / 3m);
             }
             else
             {
-                base.MaxLength += (int)Math.Truncate(this.ValorMaximo.ToString().Length / (decimal)3) - 1;
+                base.MaxLength += (int)Math.Truncate(this.ValorMaximo.ToString().Length / 3m) - 1;
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Starter.Library.CO.Lib;
-using Starter.Library.CO.Logistics;
 
 namespace Starter.Sync.Lib
 {

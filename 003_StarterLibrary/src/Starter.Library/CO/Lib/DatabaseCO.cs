@@ -54,8 +54,6 @@ namespace Starter.Library.CO.Lib
             database.ExecuteNonQuery(cmd, true, false);
         }
 
-        #region NÃO REVISADO
-
         /// <summary>
         /// Informações de índices do banco de dados
         /// </summary>
@@ -143,7 +141,5 @@ namespace Starter.Library.CO.Lib
         {
             return "[" + (name ?? string.Empty).Replace("]", "]]") + "]";
         }
-
-        #endregion
     }
 }

@@ -25,8 +25,7 @@ namespace Starter.Library.DAO.Persons
         {
             database.ClearParameters();
             database.AddParam("Id", customerId, DbType.Int32);
-            var result = database.ExecuteScalar("SELECT 1 FROM [Customer] WHERE Id = @Id", false);
-            return result != null;
+            return database.ExecuteScalar("SELECT 1 FROM [Customer] WHERE Id = @Id", false) != null;
         }
 
         public static void Insert(DbSqlServerBO database, CustomerBO customer)

@@ -31,8 +31,7 @@ namespace Starter.Library.DAO.Persons
         {
             database.ClearParameters();
             database.AddParam("Id", sellerId, DbType.Int32);
-            var result = database.ExecuteScalar("SELECT 1 FROM [Seller] WHERE Id = @Id", false);
-            return result != null;
+            return database.ExecuteScalar("SELECT 1 FROM [Seller] WHERE Id = @Id", false) != null;
         }
 
         public static void Insert(DbSqlServerBO database, SellerBO seller)
