@@ -4,7 +4,6 @@ using Starter.Library.CO.General;
 using Starter.Library.CO.Operations;
 using Starter.Library.CO.Persons;
 using System;
-using System.Linq;
 using System.Net;
 using System.Net.Mail;
 using System.Text;
@@ -56,7 +55,7 @@ namespace Starter.Library.CO.Lib
             decimal.TryParse(dtDetail.Compute("SUM(Total)", "CanceledItem = 1").ToString(), out decimal canceledItem);
             decimal.TryParse(dtDetail.Compute("SUM(Discount)", "CanceledItem = 1").ToString(), out decimal canceledItemDiscount);
             sb.Replace("{7}", (canceledItem + canceledItemDiscount).ToString("N2"));
-            decimal saleDiscount = dtPayment.Select("OperationType = 1").GroupBy(r => r["OperationId"]).Sum(g => Convert.ToDecimal(g.First()["Discount"]));
+            decimal saleDiscount = OperationPaymentCO.GetSaleDiscount(dtPayment);
             sb.Replace("{8}", saleDiscount.ToString("N2"));
             decimal.TryParse(dtDetail.Compute("SUM(Discount)", "CanceledOperation = 0 AND CanceledItem = 0").ToString(), out decimal itemDiscount);
             sb.Replace("{9}", itemDiscount.ToString("N2"));

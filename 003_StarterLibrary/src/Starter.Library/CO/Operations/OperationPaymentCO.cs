@@ -3,6 +3,7 @@ using Starter.Library.BO.Operations;
 using Starter.Library.DAO.Operations;
 using System;
 using System.Data;
+using System.Linq;
 
 namespace Starter.Library.CO.Operations
 {
@@ -53,6 +54,14 @@ namespace Starter.Library.CO.Operations
 			endDate = new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59);
 
 			return OperationPaymentDAO.GetResume(userId, startDate, endDate);
+		}
+
+		/// <summary>
+		/// Desconto das vendas de um resumo (GetResume), que traz uma linha por pagamento: contado uma vez por venda
+		/// </summary>
+		public static decimal GetSaleDiscount(DataTable resume)
+		{
+			return resume.Select("OperationType = 1").GroupBy(r => r["OperationId"]).Sum(g => Convert.ToDecimal(g.First()["Discount"]));
 		}
 
 		#region CRUD

@@ -235,7 +235,7 @@ namespace Starter.Library.CO.Devices.Printer
             parameters.Add(CreateLine($"{(totalCancelledItem + totalDiscountCancelledItem):N2}", FontStyle.Regular, StringAlignment.Far));
             parameters.Add(CreateLine(String.Empty, FontStyle.Regular, StringAlignment.Near));
 
-            decimal discountSale = dtOperation.Select("OperationType = 1").GroupBy(r => r["OperationId"]).Sum(g => Convert.ToDecimal(g.First()["Discount"]));
+            decimal discountSale = OperationPaymentCO.GetSaleDiscount(dtOperation);
             parameters.Add(CreateLine("DESCONTO EM VENDAS:", FontStyle.Regular, StringAlignment.Near, true));
             parameters.Add(CreateLine($"{discountSale:N2}", FontStyle.Regular, StringAlignment.Far));
 
