@@ -119,7 +119,7 @@ namespace Starter.Library.BO.Lib
                     if (_trans == null || (_trans != null && _trans.Connection == null)) { _trans = _sqlConnection.BeginTransaction(IsolationLevel.ReadUncommitted); }
                     adapter.SelectCommand.Transaction = _trans;
                     adapter.SelectCommand.CommandTimeout = 60;
-                    for (int i = 0; i < _parameters.Count; i++) { adapter.SelectCommand.Parameters.AddWithValue(_parameters[i].ParameterName, _parameters[i].Value); }
+                    for (int i = 0; i < _parameters.Count; i++) { adapter.SelectCommand.Parameters.Add((SqlParameter)((ICloneable)_parameters[i]).Clone()); }
                     DataTable returnValue = new DataTable();
                     adapter.Fill(returnValue);
                     return returnValue;
@@ -153,7 +153,7 @@ namespace Starter.Library.BO.Lib
                         if (_trans == null || (_trans != null && _trans.Connection == null)) { _trans = _sqlConnection.BeginTransaction(IsolationLevel.ReadUncommitted); }
                         command.Transaction = _trans;
                     }
-                    for (int i = 0; i < _parameters.Count; i++) { command.Parameters.AddWithValue(_parameters[i].ParameterName, _parameters[i].Value); }
+                    for (int i = 0; i < _parameters.Count; i++) { command.Parameters.Add((SqlParameter)((ICloneable)_parameters[i]).Clone()); }
                     return command.ExecuteScalar();
                 }
 
@@ -186,7 +186,7 @@ namespace Starter.Library.BO.Lib
                         if (_trans == null || (_trans != null && _trans.Connection == null)) { _trans = _sqlConnection.BeginTransaction(IsolationLevel.ReadUncommitted); }
                         command.Transaction = _trans;
                     }
-                    for (int i = 0; i < _parameters.Count; i++) { command.Parameters.AddWithValue(_parameters[i].ParameterName, _parameters[i].Value); }
+                    for (int i = 0; i < _parameters.Count; i++) { command.Parameters.Add((SqlParameter)((ICloneable)_parameters[i]).Clone()); }
                     return command.ExecuteNonQuery();
                 }
             }

@@ -22,7 +22,7 @@ namespace Starter.Library.CO.Lib
             foreach (DataRow row in dt.Rows)
             {
                 sb.AppendLine(string.Format("{0};{1};{2};{3};{4};{5};",
-                    row["Code"], row["Name"], row["Unit"], row["Quantity"], row["Price"], row["Total"]));
+                    CsvField(row["Code"]), CsvField(row["Name"]), CsvField(row["Unit"]), row["Quantity"], row["Price"], row["Total"]));
             }
 
             string filename = string.Format("Produtos_{0}.csv", DateTime.Now.ToString("yyyyMMddHHmmss"));
@@ -32,6 +32,12 @@ namespace Starter.Library.CO.Lib
             }
 
             return filename;
+        }
+
+        private static string CsvField(object value)
+        {
+            string text = value.ToString();
+            return text.IndexOfAny(new[] { ';', '"', '\r', '\n' }) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
         }
     }
 }

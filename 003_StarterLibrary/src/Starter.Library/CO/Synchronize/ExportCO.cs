@@ -57,7 +57,7 @@ namespace Starter.Library.CO.Synchronize
 
 			CultureInfo culture = new CultureInfo("en-us");
 			sb.Append(value.ToString("0.00", culture) + ";0.00;" + customerCode + ";");
-			sb.Append(string.Format("Starter - Terminal: {0} Operacao: {1} Data: {2:dd/MM/yyyy HH:mm};", 1, operation.Rows[0]["Id"], createdDate));
+			sb.Append(string.Format("Starter - Terminal: {0} Operacao: {1} Data: {2:dd/MM/yyyy HH:mm};", EnvironmentCO.GetTerminal(), operation.Rows[0]["Id"], createdDate));
 
 			sb.Append(value.ToString("0.00", culture) + ";;A;");
 

@@ -226,7 +226,7 @@ namespace Starter.Library.DAO.Synchronize
 
         public static bool TestConnection(string host, int port, string user, string passwd)
         {
-            var pingSender = new Ping();
+            using var pingSender = new Ping();
             IPAddress.TryParse(host, out var ip);
             if (ip != null)
             {

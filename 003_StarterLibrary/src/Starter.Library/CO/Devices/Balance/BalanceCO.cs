@@ -11,17 +11,19 @@ namespace Starter.Library.CO.Devices.Balance
     public static class BalanceCO
     {
         public static List<string> BalanceBuffer { set; get; }
+        internal static readonly object BufferLock = new object();
         public static bool GetWeight(out decimal weight) { return GetWeight(ConfigurationCO.GetBalanceInfo(), out weight); }
         public static bool GetWeight(ConfigurationBO.Balance balanceData, out decimal weight)
         {
             try
             {
+                if (string.IsNullOrEmpty(balanceData.Model)) { throw new ExceptionCO("Modelo de balança não implementado."); }
                 SerialPort serialPort = CreateSerialPort(balanceData);
 
-                if (string.IsNullOrEmpty(balanceData.Model)) { throw new ExceptionCO("Modelo de balança não implementado."); }
                 if (balanceData.Model == "Filizola") { return FilizolaBalance.GetWeight(serialPort, out weight); }
                 if (balanceData.Model == "Toledo") { return ToledoBalance.GetWeight(serialPort, out weight); }
                 if (balanceData.Model == "Urano") { return UranoBalance.GetWeight(serialPort, out weight); }
+                serialPort.Dispose();
                 weight = 0;
                 return false;
             }
@@ -45,8 +47,11 @@ namespace Starter.Library.CO.Devices.Balance
             try
             {
                 string data = ((SerialPort)sender).ReadExisting();
-                if (BalanceBuffer == null) { BalanceBuffer = new List<string>(); }
-                BalanceBuffer.Add(data);
+                lock (BufferLock)
+                {
+                    if (BalanceBuffer == null) { BalanceBuffer = new List<string>(); }
+                    BalanceBuffer.Add(data);
+                }
             }
             catch { }
         }
@@ -64,15 +69,18 @@ namespace Starter.Library.CO.Devices.Balance
                 serialPort.WriteLine(Convert.ToString((char)05));
                 System.Threading.Thread.Sleep(500);
                 StringBuilder digits = new StringBuilder();
-                foreach (string buffer in BalanceCO.BalanceBuffer)
+                lock (BalanceCO.BufferLock)
                 {
-                    for (int i = 0; i < buffer.Length; i++)
+                    foreach (string buffer in BalanceCO.BalanceBuffer)
                     {
-                        char character = buffer[i];
-                        if (character >= '0' && character <= '9') { digits.Append(character.ToString()); }
+                        for (int i = 0; i < buffer.Length; i++)
+                        {
+                            char character = buffer[i];
+                            if (character >= '0' && character <= '9') { digits.Append(character.ToString()); }
+                        }
                     }
                 }
-                decimal.TryParse(digits.ToString(), out weight);
+                if (!decimal.TryParse(digits.ToString(), out weight)) { return false; }
                 weight = weight / 1000m;
                 BalanceCO.BalanceBuffer = new List<string>();
                 return true;
@@ -94,15 +102,18 @@ namespace Starter.Library.CO.Devices.Balance
                 serialPort.WriteLine(Convert.ToString((char)05));
                 System.Threading.Thread.Sleep(500);
                 StringBuilder digits = new StringBuilder();
-                foreach (string buffer in BalanceCO.BalanceBuffer)
+                lock (BalanceCO.BufferLock)
                 {
-                    for (int i = 0; i < buffer.Length; i++)
+                    foreach (string buffer in BalanceCO.BalanceBuffer)
                     {
-                        char character = buffer[i];
-                        if (character >= '0' && character <= '9') { digits.Append(character.ToString()); }
+                        for (int i = 0; i < buffer.Length; i++)
+                        {
+                            char character = buffer[i];
+                            if (character >= '0' && character <= '9') { digits.Append(character.ToString()); }
+                        }
                     }
                 }
-                decimal.TryParse(digits.ToString(), out weight);
+                if (!decimal.TryParse(digits.ToString(), out weight)) { return false; }
                 weight = weight / 1000m;
                 BalanceCO.BalanceBuffer = new List<string>();
                 return true;
@@ -124,15 +135,17 @@ namespace Starter.Library.CO.Devices.Balance
                 serialPort.WriteLine(Convert.ToString((char)05));
                 System.Threading.Thread.Sleep(500);
                 StringBuilder result = new StringBuilder();
-                foreach (string buffer in BalanceCO.BalanceBuffer) { result.Append(buffer); }
+                lock (BalanceCO.BufferLock) { foreach (string buffer in BalanceCO.BalanceBuffer) { result.Append(buffer); } }
                 int indexOf = result.ToString().IndexOf("PESO:");
-                if (indexOf > 0)
+                bool parsed = false;
+                if (indexOf >= 0)
                 {
                     if (result.Length >= indexOf + 13)
                     {
-                        decimal.TryParse(result.ToString().Substring(indexOf + 5, 7), out weight);
+                        parsed = decimal.TryParse(result.ToString().Substring(indexOf + 5, 7), out weight);
                     }
                 }
+                if (!parsed) { return false; }
                 weight = weight / 1000m;
                 BalanceCO.BalanceBuffer = new List<string>();
                 return true;

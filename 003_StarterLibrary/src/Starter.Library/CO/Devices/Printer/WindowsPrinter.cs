@@ -36,6 +36,7 @@ namespace Starter.Library.CO.Devices.Printer
                 doc.PrintController = new StandardPrintController();
                 doc.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
                 doc.PrinterSettings.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
+                doc.BeginPrint += (sender, e) => { _currentLine = 0; _currentHeight = 0; };
                 doc.PrintPage += CreateDocument;
                 if (!string.IsNullOrEmpty(_printerName) && !string.IsNullOrWhiteSpace(_printerName))
                 {
