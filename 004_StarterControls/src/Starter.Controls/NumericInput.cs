@@ -283,7 +283,7 @@ namespace Starter.Controls
 
                 int posicaoCursor = this.SelectionStart;
 
-                this.Text = this.Text.Substring(1);
+                this.Text = this.Text.Replace("-", string.Empty);
 
                 if (this.NumeroNegativo(this.Text))
                 {
@@ -377,7 +377,7 @@ namespace Starter.Controls
             }            
             
             //Caso negativo inclui na frente do valor
-            return (negativo && valor != "0") ? string.Format("-{0}", valor) : valor;
+            return (negativo && Double.Parse(valor) != 0) ? string.Format("-{0}", valor) : valor;
         }         
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace Starter.Controls
                 }
                 else
                 {
-                    if (Double.Parse(valor) != 0)
+                    if (Double.TryParse(valor, out double numero) && numero != 0)
                         valor = "-" + valor;
                 }
             }
