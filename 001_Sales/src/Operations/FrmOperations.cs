@@ -14,6 +14,7 @@ namespace Starter.Sales.Operations
     public class FrmOperations : Form
     {
         private bool _lockedControls = false;
+        private Font _selectedFont;
 
         private System.ComponentModel.IContainer components = null;
         private Button btnClose;
@@ -100,7 +101,7 @@ namespace Starter.Sales.Operations
         {
             if (dgvList.Rows[e.RowIndex].Selected)
             {
-                e.CellStyle.Font = new Font(e.CellStyle.Font, FontStyle.Bold);
+                e.CellStyle.Font = _selectedFont ?? (_selectedFont = new Font(e.CellStyle.Font, FontStyle.Bold));
             }
         }
 
@@ -378,6 +379,7 @@ namespace Starter.Sales.Operations
             {
                 components.Dispose();
             }
+            if (disposing) { _selectedFont?.Dispose(); }
             base.Dispose(disposing);
         }
 
