@@ -10,13 +10,13 @@ namespace Starter.Sync.App_Start
             routes.MapHttpRoute(
                     name: "Start Sync",
                     routeTemplate: "Sync/start",
-                    defaults: new { controller = "Synchronize" }
+                    defaults: new { controller = "Synchronize", action = "Start" }
                 );
 
             routes.MapHttpRoute(
                     name: "Stop Sync",
                     routeTemplate: "Sync/stop",
-                    defaults: new { controller = "Synchronize" }
+                    defaults: new { controller = "Synchronize", action = "Stop" }
                 );
         }
     }
